@@ -8,7 +8,7 @@ namespace WinStoreTasks
     /// Keeps one UICC record and one operator configuration, both as a JSON blob under "data" and
     /// as flat values for the background tasks.
     /// </summary>
-    public sealed class MODiscoveryDatabase
+    public sealed partial class MODiscoveryDatabase
     {
         /// <summary>
         /// Existing uicc and mocloud objects are kept, and only the three UICC fields are

@@ -5,7 +5,7 @@ using Windows.Foundation;
 
 namespace WinStoreTasks
 {
-    public sealed class MODiscoveryDatabaseClass
+    public sealed class MODiscoveryDatabaseClass : IMODiscoveryDatabaseClass
     {
         private const string ACTIVEICCID_FIELDNAME = "ActiveIccId";
 

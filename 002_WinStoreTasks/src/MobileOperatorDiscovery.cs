@@ -12,7 +12,9 @@ namespace WinStoreTasks
     {
         async public void Run(IBackgroundTaskInstance taskInstance)
         {
-            taskInstance.GetDeferral().Complete();
+            var deferral = taskInstance.GetDeferral();
+            await CheckActiveUiccAsync();
+            deferral.Complete();
         }
 
         /// <summary>

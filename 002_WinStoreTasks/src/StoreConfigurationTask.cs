@@ -1,13 +1,12 @@
 using System;
 using Windows.ApplicationModel.Background;
-using Windows.System.Threading;
 using Windows.ApplicationModel.AppService;
 using Windows.ApplicationModel;
 using Windows.Foundation.Collections;
 
 namespace WinStoreTasks
 {
-    public sealed class StoreConfigurationTask : IBackgroundTask
+    public sealed partial class StoreConfigurationTask : IBackgroundTask, ISettingsContainer
     {
         BackgroundTaskDeferral _serviceDeferral = null;
         AppServiceConnection _appServiceConnection;
@@ -52,6 +51,14 @@ namespace WinStoreTasks
 
             messageDeferral.Complete();
             _serviceDeferral.Complete();
+        }
+
+        /// <summary>
+        /// The JSON-blob MODiscoveryDatabase keeps its values in the app's LocalSettings.
+        /// </summary>
+        Windows.Storage.ApplicationDataContainer ISettingsContainer.GetContainer()
+        {
+            return Windows.Storage.ApplicationData.Current.LocalSettings;
         }
 
         private void OnCanceled(

@@ -1,0 +1,12 @@
+namespace DataTypes
+{
+    /// <summary>
+    /// The user's answer to taking part in location crowdsourcing.
+    /// </summary>
+    public enum LocationCrowdsourceState
+    {
+        NotAsked,
+        UserConsent,
+        UserDeclined
+    }
+}
