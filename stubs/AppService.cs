@@ -35,7 +35,7 @@ namespace Windows.ApplicationModel.AppService
                 return null;
             }
 
-            var request = new AppServiceRequest(message);
+            var request = new AppServiceRequest();
             handler(this, new AppServiceRequestReceivedEventArgs(request));
             return await request.Response.Task;
         }
@@ -44,13 +44,6 @@ namespace Windows.ApplicationModel.AppService
     public sealed class AppServiceRequest
     {
         internal readonly TaskCompletionSource<ValueSet> Response = new TaskCompletionSource<ValueSet>();
-
-        internal AppServiceRequest(ValueSet message)
-        {
-            Message = message;
-        }
-
-        public ValueSet Message { get; }
 
         public Task SendResponseAsync(ValueSet message)
         {

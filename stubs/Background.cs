@@ -62,12 +62,9 @@ namespace Windows.ApplicationModel.Background
         public TimeTrigger(uint freshnessTime, bool oneShot)
         {
             FreshnessTime = freshnessTime;
-            OneShot = oneShot;
         }
 
         public uint FreshnessTime { get; }
-
-        public bool OneShot { get; }
     }
 
     public enum LocationTriggerType

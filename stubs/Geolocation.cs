@@ -118,7 +118,6 @@ namespace Windows.Devices.Geolocation.Geofencing
             Id = id;
             Geoshape = geoshape;
             MonitoredStates = monitoredStates;
-            SingleUse = singleUse;
         }
 
         public string Id { get; }
@@ -126,21 +125,16 @@ namespace Windows.Devices.Geolocation.Geofencing
         public Geocircle Geoshape { get; }
 
         public MonitoredGeofenceStates MonitoredStates { get; }
-
-        public bool SingleUse { get; }
     }
 
     public sealed class GeofenceStateChangeReport
     {
-        internal GeofenceStateChangeReport(Geofence geofence, Geoposition geoposition)
+        internal GeofenceStateChangeReport(Geofence geofence)
         {
             Geofence = geofence;
-            Geoposition = geoposition;
         }
 
         public Geofence Geofence { get; }
-
-        public Geoposition Geoposition { get; }
     }
 
     public sealed class GeofenceMonitor
@@ -179,7 +173,7 @@ namespace Windows.Devices.Geolocation.Geofencing
                 if (previous != null && DistanceInMeters(previous.Coordinate.Point.Position, geofence.Geoshape.Center) <= geofence.Geoshape.Radius
                     && DistanceInMeters(position, geofence.Geoshape.Center) > geofence.Geoshape.Radius)
                 {
-                    _reports.Add(new GeofenceStateChangeReport(geofence, moved));
+                    _reports.Add(new GeofenceStateChangeReport(geofence));
                 }
             }
             Geolocator.Position = moved;
