@@ -73,7 +73,10 @@ namespace Windows.Web.Http
         public IHttpContent Content { get; set; }
     }
 
-    public sealed class HttpResponseMessage
+    /// <summary>
+    /// The body is already read into a string, so Dispose has nothing to release.
+    /// </summary>
+    public sealed class HttpResponseMessage : IDisposable
     {
         internal HttpResponseMessage(HttpStatusCode statusCode, IHttpContent content)
         {
@@ -84,9 +87,16 @@ namespace Windows.Web.Http
         public HttpStatusCode StatusCode { get; }
 
         public IHttpContent Content { get; }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public sealed class HttpClient
+    /// <summary>
+    /// Each request opens and closes its own invoker, so Dispose has nothing to release.
+    /// </summary>
+    public sealed class HttpClient : IDisposable
     {
         internal static readonly Dictionary<string, HttpMessageHandler> Services = new Dictionary<string, HttpMessageHandler>(StringComparer.OrdinalIgnoreCase);
 
@@ -115,6 +125,10 @@ namespace Windows.Web.Http
                 string body = await response.Content.ReadAsStringAsync();
                 return new HttpResponseMessage((HttpStatusCode)(int)response.StatusCode, new HttpStringContent(body, Windows.Storage.Streams.UnicodeEncoding.Utf8, "application/json"));
             }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -196,7 +196,7 @@ namespace Tests
                 await instance.RunAsync(new CrowdsourcingBackgroundTask());
                 instance.Cancel(BackgroundTaskCancellationReason.Abort);
 
-                Assert.Equal(new[] { "TraceBackgroundTaskStart:Unknown", "TraceBackgroundTaskStop:Unknown", "TraceBackgroundTaskCancelled:Unknown,Abort", "TraceBackgroundTaskStop:Unknown" }, recorder.Events);
+                Assert.Equal(new[] { "TraceBackgroundTaskStart:Unknown", "TraceBackgroundTaskStop:Unknown", "TraceBackgroundTaskCancelled:Unknown,Abort" }, recorder.Events);
             }
             Assert.False(settings.Containers.ContainsKey("PowerUsageMetrics"));
             Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), settings.Values["PowerUsageMetricsResetDate"]);
@@ -204,6 +204,16 @@ namespace Tests
             settings.CreateContainer("PowerUsageMetrics", ApplicationDataCreateDisposition.Always);
             await new HostedTaskInstance("Unknown", null).RunAsync(new CrowdsourcingBackgroundTask());
             Assert.True(settings.Containers.ContainsKey("PowerUsageMetrics"));
+        }
+
+        [Fact]
+        public async Task CrowdsourcingTask_LocationUnavailable_CompletesWithoutAGeofence()
+        {
+            Host.Reset();
+
+            await new HostedTaskInstance("GeofenceTimer", null).RunAsync(new CrowdsourcingBackgroundTask());
+
+            Assert.Empty(GeofenceMonitor.Current.Geofences);
         }
 
         static void StoreConfigAndPlaces(string key)

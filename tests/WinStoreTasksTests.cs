@@ -151,13 +151,13 @@ namespace Tests
         }
 
         [Fact]
-        public async Task StoreConfiguration_OtherServiceName_GetsNoRequestHandler()
+        public async Task StoreConfiguration_OtherServiceName_GetsNoRequestHandlerAndCompletes()
         {
             var connection = new AppServiceConnection();
             var run = new HostedTaskInstance("StoreConfiguration", new AppServiceTriggerDetails("other-service", connection)).RunAsync(new StoreConfigurationTask());
 
             Assert.Null(await connection.SendMessageAsync(new ValueSet()));
-            Assert.False(run.IsCompleted);
+            Assert.True(run.IsCompleted);
         }
 
         [Fact]
@@ -179,8 +179,9 @@ namespace Tests
             Assert.Equal(0, database.GetICCIDCount());
             Assert.False(database.HasKnownMoId(IccId));
 
-            database.AddOrUpdateUICC(IccId, "MO1", "1");
             database.AddOrUpdateMOConfig("MO1", true, "100", "200", "<reset/>", "<prov/>", "");
+            Assert.Equal(0, database.GetICCIDCount());
+            database.AddOrUpdateUICC(IccId, "MO1", "1");
 
             Assert.True(database.DoesIccIdExist(IccId));
             Assert.False(database.DoesIccIdExist("other"));
@@ -188,7 +189,7 @@ namespace Tests
             Assert.Equal("MO1", database.GetMOID(IccId));
             Assert.Equal("", database.GetPIID(IccId));
             Assert.True(database.HasKnownMoId(IccId));
-            Assert.True(database.NeedMOConfiguration(IccId));
+            Assert.False(database.NeedMOConfiguration(IccId));
             Assert.Equal(1, database.GetICCIDCount());
             var data = JObject.Parse((string)values["data"]);
             Assert.Equal(IccId, (string)data["uicc"]["iccid"]);
@@ -203,7 +204,9 @@ namespace Tests
 
             database.DeleteDatabase();
             Assert.Equal(0, database.GetICCIDCount());
-            Assert.True(database.DoesIccIdExist(IccId));
+            Assert.False(database.DoesIccIdExist(IccId));
+            database.AddOrUpdateUICC(IccId, "MO1", "1");
+            Assert.True(database.NeedMOConfiguration(IccId));
         }
 
         [Fact]

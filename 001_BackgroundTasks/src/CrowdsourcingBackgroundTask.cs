@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using AppCore;
 using AppCore.Common;
@@ -36,37 +37,44 @@ namespace BackgroundTasks
             // Runs on every task start, whatever the task name.
             DevicePowerHelper.CheckForPowerUsageMetricsReset();
 
-            switch (taskName)
+            try
             {
-                case BackgroundTaskRegistrar.GeofenceTimerTaskName:
-                    {
-                        await GeofenceManager.CreateLocationCrowdsourceGeofence();
-                        break;
-                    }
-                case BackgroundTaskRegistrar.GeofenceTaskName:
-                    {
-                        // Some geofence occurred somewhere. Is it our geofence?
-                        if (GeofenceMonitor.Current.ReadReports().FirstOrDefault(report => report.Geofence.Id == "LocationCrowdsourceGeofence") != null)
+                switch (taskName)
+                {
+                    case BackgroundTaskRegistrar.GeofenceTimerTaskName:
                         {
-                            MapsEventSource.Log.TraceLocationCrowdsourceGeofenceHit();
-
-                            await new ActiveLocationTracing().Trace();
+                            await GeofenceManager.CreateLocationCrowdsourceGeofence();
+                            break;
                         }
-                        break;
-                    }
-                case BackgroundTaskRegistrar.LocationHistoryTaskName:
-                    {
-                        await LocationHistoryTracing.Trace();
-                        break;
-                    }
-                // Unknown names do no work, but the deferral is still completed.
-                default:
-                    {
-                        break;
-                    }
+                    case BackgroundTaskRegistrar.GeofenceTaskName:
+                        {
+                            // Some geofence occurred somewhere. Is it our geofence?
+                            if (GeofenceMonitor.Current.ReadReports().FirstOrDefault(report => report.Geofence.Id == "LocationCrowdsourceGeofence") != null)
+                            {
+                                MapsEventSource.Log.TraceLocationCrowdsourceGeofenceHit();
+
+                                await new ActiveLocationTracing().Trace();
+                            }
+                            break;
+                        }
+                    case BackgroundTaskRegistrar.LocationHistoryTaskName:
+                        {
+                            await LocationHistoryTracing.Trace();
+                            break;
+                        }
+                    // Unknown names do no work, but the deferral is still completed.
+                    default:
+                        {
+                            break;
+                        }
+                }
+            }
+            catch (Exception)
+            {
+                // A failed step, such as an unavailable location, is dropped; the deferral is still
+                // completed below.
             }
 
-            // If cancellation already called Done, this completes the same deferral a second time.
             Done(taskName);
         }
 
@@ -79,12 +87,20 @@ namespace BackgroundTasks
             Done(taskName);
         }
 
+        /// <summary>
+        /// Called at the end of Run and on cancellation; only the first call completes the deferral.
+        /// </summary>
         void Done(string taskName)
         {
+            var pending = Interlocked.Exchange(ref deferral, null);
+            if (pending == null)
+            {
+                return;
+            }
             MapsEventSource.Log.TraceBackgroundTaskStop(taskName);
             // Completing the deferral tells the system the task has finished, and it may end the
             // process.
-            deferral.Complete();
+            pending.Complete();
         }
     }
 }

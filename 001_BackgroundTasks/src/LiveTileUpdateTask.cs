@@ -1,3 +1,4 @@
+using System;
 using AppCore;
 using DataTypes;
 using DataTypes.MapSearch;
@@ -44,8 +45,14 @@ namespace BackgroundTasks
                 Ready = true
             });
 
-            await LiveTile.SendTileUpdate(position.Coordinate.Point.Position, geocodingService);
-            // Not reached if the tile update throws, so the deferral is then never completed.
+            try
+            {
+                await LiveTile.SendTileUpdate(position.Coordinate.Point.Position, geocodingService);
+            }
+            catch (Exception)
+            {
+                // A failed update leaves the tile as it is; the deferral is still completed.
+            }
             deferral.Complete();
         }
     }

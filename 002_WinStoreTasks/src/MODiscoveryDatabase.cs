@@ -52,9 +52,11 @@ namespace WinStoreTasks
             Windows.Storage.ApplicationDataContainer container = settingsContainer.GetContainer();
             Newtonsoft.Json.Linq.JObject existing = GetCurrent(container);
             Newtonsoft.Json.Linq.JObject newData = new Newtonsoft.Json.Linq.JObject();
-            // This indexes existing without a null check, so it needs data saved earlier by
-            // AddOrUpdateUICC.
-            newData["uicc"] = existing["uicc"];
+            // Before any AddOrUpdateUICC there is no uicc object to keep.
+            if (existing != null && existing["uicc"] != null)
+            {
+                newData["uicc"] = existing["uicc"];
+            }
             Newtonsoft.Json.Linq.JObject moc = new Newtonsoft.Json.Linq.JObject();
             if (existing != null && existing["mocloud"] != null)
             {
@@ -105,7 +107,7 @@ namespace WinStoreTasks
         }
 
         /// <summary>
-        /// Removes only the JSON blob; flat values written by Save stay in the container.
+        /// Removes the JSON blob and the flat values written by Save.
         /// </summary>
         public void DeleteDatabase()
         {
@@ -114,6 +116,10 @@ namespace WinStoreTasks
             if (container.Values.ContainsKey("data"))
             {
                 container.Values.Remove("data");
+            }
+            foreach (string flatKey in new[] { "iccid", "moid", "mocloud", "moBillingEnabled", "maxDownloadSize", "maxUpdateSize", "provXmlReset", "provXml", "billingTokenUrl" })
+            {
+                container.Values.Remove(flatKey);
             }
         }
 
@@ -159,9 +165,8 @@ namespace WinStoreTasks
             {
                 string containerMoid = (string)container.Values["moid"];
 
-                // "none" and "unknown" are stored operator IDs that do not count as a known
-                // operator.
-                if (containerMoid != "none" && containerMoid != "unknown")
+                // An empty ID, "none" and "unknown" in any casing do not count as a known operator.
+                if (!String.IsNullOrEmpty(containerMoid) && containerMoid != "none" && !containerMoid.Equals("unknown", StringComparison.CurrentCultureIgnoreCase))
                 {
                     return true;
                 }
@@ -173,8 +178,7 @@ namespace WinStoreTasks
         {
             ISettingsContainer settingsContainer = new StoreConfigurationTask();
             Windows.Storage.ApplicationDataContainer container = settingsContainer.GetContainer();
-            // Save never writes a "mocloud" value, so this check only sees a value stored by other
-            // code.
+            // Save writes "mocloud" as the operator ID of the stored configuration.
             if (container.Values.ContainsKey("mocloud") && (string)container.Values["mocloud"] != "")
             {
                 return false;
@@ -183,12 +187,14 @@ namespace WinStoreTasks
         }
 
         /// <summary>
-        /// Both the uicc and mocloud objects must exist in data, or indexing them throws.
+        /// The mocloud object must exist in data, or indexing it throws; a missing uicc object
+        /// leaves no flat iccid or moid.
         /// </summary>
         private void Save(Windows.Storage.ApplicationDataContainer container, Newtonsoft.Json.Linq.JObject data)
         {
-            container.Values["iccid"] = (string)data["uicc"]["iccid"];
-            container.Values["moid"] = (string)data["uicc"]["moid"];
+            container.Values["iccid"] = (string)data["uicc"]?["iccid"];
+            container.Values["moid"] = (string)data["uicc"]?["moid"];
+            container.Values["mocloud"] = (string)data["mocloud"]["moid"];
 
             // The stored flat billing flag is always false, whatever the mocloud object holds.
             container.Values["moBillingEnabled"] = false;

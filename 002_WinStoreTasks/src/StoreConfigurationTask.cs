@@ -13,7 +13,7 @@ namespace WinStoreTasks
 
         /// <summary>
         /// The deferral keeps the task alive until a response is sent; it is completed in
-        /// OnRequestReceived after the first request.
+        /// OnRequestReceived after the first request, or when the task is cancelled.
         /// </summary>
         public void Run(IBackgroundTaskInstance taskInstance)
         {
@@ -22,11 +22,15 @@ namespace WinStoreTasks
 
             AppServiceTriggerDetails details = taskInstance.TriggerDetails as AppServiceTriggerDetails;
             // Only connections for this app service name get a request handler; any other trigger
-            // holds the deferral without completing it.
+            // completes the deferral at once.
             if (details != null && details.Name == "microsoft-storeconfig")
             {
                 _appServiceConnection = details.AppServiceConnection;
                 _appServiceConnection.RequestReceived += OnRequestReceived;
+            }
+            else
+            {
+                _serviceDeferral.Complete();
             }
         }
 
@@ -64,7 +68,7 @@ namespace WinStoreTasks
         private void OnCanceled(
             IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
         {
-
+            _serviceDeferral.Complete();
         }
 
         /// <summary>

@@ -32,7 +32,8 @@ namespace WinStoreTasks.MODiscovery
                 // A fresh tracking ID per request.
                 request.Headers.Add("x-ms-tracking-id", Guid.NewGuid().ToString());
 
-                response = await new HttpClient().SendRequestAsync(request);
+                using var httpClient = new HttpClient();
+                response = await httpClient.SendRequestAsync(request);
 
                 var statusCode = response.StatusCode;
 
@@ -43,6 +44,10 @@ namespace WinStoreTasks.MODiscovery
             }
             catch
             {
+            }
+            finally
+            {
+                response?.Dispose();
             }
 
             return responseModel;

@@ -55,7 +55,8 @@ namespace WinStoreTasks.MODiscovery
                 httpRequest.Content = new HttpStringContent(requestJson, Windows.Storage.Streams.UnicodeEncoding.Utf8, "application/json");
                 httpRequest.Headers.Add("x-ms-tracking-id", Guid.NewGuid().ToString());
 
-                var response = await new HttpClient().SendRequestAsync(httpRequest);
+                using var httpClient = new HttpClient();
+                using var response = await httpClient.SendRequestAsync(httpRequest);
                 var statusCode = response.StatusCode;
 
                 if (statusCode == Windows.Web.Http.HttpStatusCode.Ok)

@@ -34,7 +34,8 @@ namespace AppCore.Services.Geocoding
                 string url = string.Format(CultureInfo.InvariantCulture, ReverseGeocodingEndpoint, position.Latitude, position.Longitude,
                     escape(parameters.BingMapsKey), escape(parameters.Culture), escape(parameters.Market), escape(parameters.UserRegion), escape(parameters.AppExFORMCode));
 
-                var response = await new HttpClient().SendRequestAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(url)));
+                using var httpClient = new HttpClient();
+                using var response = await httpClient.SendRequestAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(url)));
                 if (response.StatusCode != HttpStatusCode.Ok)
                 {
                     return null;
