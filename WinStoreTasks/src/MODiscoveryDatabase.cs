@@ -11,6 +11,8 @@ namespace WinStoreTasks
     public sealed partial class MODiscoveryDatabase
     {
         /// <summary>
+        /// Records which operator id a card maps to, along with the detection version used to find
+        /// it.
         /// Existing uicc and mocloud objects are kept, and only the three UICC fields are
         /// overwritten.
         /// </summary>
@@ -44,6 +46,8 @@ namespace WinStoreTasks
         }
 
         /// <summary>
+        /// Adds or updates the settings stored for one operator id. The sizes and provisioning XML
+        /// are passed as strings, so callers must format them before the call.
         /// Overwrites the operator fields in mocloud and keeps the stored uicc object.
         /// </summary>
         public void AddOrUpdateMOConfig([System.Runtime.InteropServices.In] string moId, [System.Runtime.InteropServices.In] bool moBillingEnabled, [System.Runtime.InteropServices.In] string maxDownloadSize, [System.Runtime.InteropServices.In] string maxUpdateSize, [System.Runtime.InteropServices.In] string provXmlReset, [System.Runtime.InteropServices.In] string provXml, [System.Runtime.InteropServices.In] string billingTokenUrl)
@@ -107,7 +111,8 @@ namespace WinStoreTasks
         }
 
         /// <summary>
-        /// Removes the JSON blob and the flat values written by Save.
+        /// Removes the whole local record, so every existence check that follows starts from empty.
+        /// That record is the JSON blob and the flat values written by Save.
         /// </summary>
         public void DeleteDatabase()
         {

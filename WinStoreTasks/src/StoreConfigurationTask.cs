@@ -12,6 +12,8 @@ namespace WinStoreTasks
         AppServiceConnection _appServiceConnection;
 
         /// <summary>
+        /// The system calls this when the registered trigger fires. The taskInstance parameter
+        /// identifies that particular run.
         /// The deferral keeps the task alive until a response is sent; it is completed in
         /// OnRequestReceived after the first request, or when the task is cancelled.
         /// </summary>
