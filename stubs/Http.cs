@@ -123,7 +123,7 @@ namespace Windows.Web.Http
             using (var response = await invoker.SendAsync(outgoing, CancellationToken.None))
             {
                 string body = await response.Content.ReadAsStringAsync();
-                return new HttpResponseMessage((HttpStatusCode)(int)response.StatusCode, new HttpStringContent(body, Windows.Storage.Streams.UnicodeEncoding.Utf8, "application/json"));
+                return new HttpResponseMessage((HttpStatusCode)response.StatusCode, new HttpStringContent(body, Windows.Storage.Streams.UnicodeEncoding.Utf8, "application/json"));
             }
         }
 

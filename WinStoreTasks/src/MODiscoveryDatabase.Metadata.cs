@@ -9,7 +9,7 @@ namespace WinStoreTasks
     /// </summary>
     [MarshalingBehavior(MarshalingType.Agile)]
     [Threading(ThreadingModel.Both)]
-    [Version((int)0x00000000)]
+    [Version(0x00000000)]
     [Activatable(0u)]
     public sealed partial class MODiscoveryDatabase : IMODiscoveryDatabaseClass, Windows.Foundation.IStringable
     {

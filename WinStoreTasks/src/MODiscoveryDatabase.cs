@@ -223,8 +223,7 @@ namespace WinStoreTasks
             container.Values["billingTokenUrl"] = billingTokenUrl;
 
             // The blob is written last, after every flat value.
-            string newText = data.ToString();
-            container.Values["data"] = newText;
+            container.Values["data"] = data.ToString();
         }
 
         private Newtonsoft.Json.Linq.JObject GetCurrent(Windows.Storage.ApplicationDataContainer container)

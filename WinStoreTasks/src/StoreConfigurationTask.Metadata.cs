@@ -6,7 +6,7 @@ namespace WinStoreTasks
 {
     [MarshalingBehavior(MarshalingType.Agile)]
     [Threading(ThreadingModel.Both)]
-    [Version((int)0x00000000)]
+    [Version(0x00000000)]
     [Activatable(0u)]
     [Static(typeof(IStoreConfigurationTaskStatic), 0u)]
     public sealed partial class StoreConfigurationTask : IBackgroundTask, Windows.Foundation.IStringable

@@ -35,9 +35,7 @@ namespace WinStoreTasks.MODiscovery
                 using var httpClient = new HttpClient();
                 response = await httpClient.SendRequestAsync(request);
 
-                var statusCode = response.StatusCode;
-
-                if (statusCode == Windows.Web.Http.HttpStatusCode.Ok)
+                if (response.StatusCode == Windows.Web.Http.HttpStatusCode.Ok)
                 {
                     responseModel = new MOConfigurationResponse(response.Content.ToString());
                 }

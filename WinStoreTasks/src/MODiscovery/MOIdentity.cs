@@ -57,9 +57,8 @@ namespace WinStoreTasks.MODiscovery
 
                 using var httpClient = new HttpClient();
                 using var response = await httpClient.SendRequestAsync(httpRequest);
-                var statusCode = response.StatusCode;
 
-                if (statusCode == Windows.Web.Http.HttpStatusCode.Ok)
+                if (response.StatusCode == Windows.Web.Http.HttpStatusCode.Ok)
                 {
                     responseModel = new MOIdentityResponse(response.Content.ToString());
                 }
